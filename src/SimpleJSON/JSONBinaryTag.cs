@@ -1,0 +1,18 @@
+using System;
+
+namespace SimpleJSON
+{
+	/// <summary>
+	/// Values are fixed explicitly from 1 to 7; zero matches no tag.
+	/// </summary>
+	public enum JSONBinaryTag
+	{
+        Array = 1,
+        Class = 2,
+        Value = 3,
+        IntValue = 4,
+        DoubleValue = 5,
+        BoolValue = 6,
+        FloatValue = 7,
+	}
+}
