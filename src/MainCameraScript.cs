@@ -277,6 +277,7 @@ public class MainCameraScript : MonoBehaviour {
 				// starts only when isEffectShowing is false.
 				if (!isEffectShowing) {
 					showLevelUpEffect ();
+					isEffectShowing = true;
 					StartCoroutine(WaitAndHideEffect(3));
 				}
 				showNewAlert = true;

@@ -277,6 +277,7 @@ public class VictimAI : MonoBehaviour {
 				this.state = VictimState.Running;
 			} else if (this.state == VictimState.Running) {
 				this.switchTowalk();
+				this.isRunningAway = false;
 			}
 		} else { // player is dead and animals shouldn't attack him
 			
