@@ -242,6 +242,7 @@ public class GameTests : IDisposable {
 		Example.tap("attack");
 		Example.wait(3f);
 		Assert.Equal("730", text("scoreLabel"));
+		Assert.Equal("65 / 100", text("healthStats"));
 		Assert.Equal(250, PlayerPrefs.GetInt("playerXp"));
 		Assert.True(sheep.transform.position.y < 0);
 		Example.wait(20f);
