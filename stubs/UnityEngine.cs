@@ -116,7 +116,6 @@ namespace UnityEngine {
 			go.tag = tag;
 			go.activeSelf = activeSelf;
 			go.transform.position = transform.position;
-			((RectTransform)go.transform).sizeDelta = ((RectTransform)transform).sizeDelta;
 			foreach (Component c in components.GetRange(1, components.Count - 1)) {
 				go.attach(c.copy());
 			}
