@@ -24,6 +24,10 @@ public class GameTests : IDisposable {
 		Console.SetOut(console);
 	}
 
+	private int adsShown() {
+		return log.ToString().Split("Interstitial shown").Length - 1;
+	}
+
 	// Starts the game with the tutorial already seen.
 	private static void play() {
 		PlayerPrefs.SetInt("tipKey", 1);
@@ -385,13 +389,13 @@ public class GameTests : IDisposable {
 		Example.tap("showStatScreen");
 		Example.tap("closeStatScreen");
 		Example.tap("showStatScreen");
-		Assert.Equal(2, log.ToString().Split("Interstitial shown").Length - 1);
+		Assert.Equal(2, adsShown());
 		Example.tap("showStatScreen");
-		Assert.Equal(2, log.ToString().Split("Interstitial shown").Length - 1);
+		Assert.Equal(2, adsShown());
 		Example.tap("closeStatScreen");
 		Example.tap("restartWithAds");
 		Example.tap("gotoMainMenuWithAds");
-		Assert.Equal(4, log.ToString().Split("Interstitial shown").Length - 1);
+		Assert.Equal(4, adsShown());
 	}
 
 	[Fact]
