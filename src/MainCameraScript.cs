@@ -269,8 +269,8 @@ public class MainCameraScript : MonoBehaviour {
 			xp = xp + ammount;
 			// One large award can cross several thresholds; each pass adds a level and a stat
 			// point and carries the remainder, e.g. level 1 with 300 xp plus 600 gives 900, which
-			// is level 2 with 500 of 880.
-			while (xp >= maxXp) {
+			// is level 2 with 500 of 880. Passes stop at level 30.
+			while (xp >= maxXp && level < 30) {
 				level++;
 				registerLevelUp (level);
 				// Level-up analytics and stat points are recorded on every pass, but the effect
@@ -288,6 +288,10 @@ public class MainCameraScript : MonoBehaviour {
 				// The array has 30 entries, so this read stays in range only while level stays at
 				// or below 30.
 				maxXp = xpArray [level - 1];
+			}
+			// What carries past level 30 is dropped and the bar held full, as below.
+			if (xp > maxXp) {
+				xp = maxXp;
 			}
 		} else {
 			// At level 30 the bar is held full and the award is dropped.

@@ -274,6 +274,15 @@ public class GameTests : IDisposable {
 		play();
 		Assert.Equal("30", text("levelLabel"));
 		Assert.Equal(0f, width("noXpRect"));
+
+		PlayerPrefs.SetInt("playerLevel", 29);
+		PlayerPrefs.SetInt("playerXp", 0);
+		play();
+		remove(VictimAI.VictimType.Deer, VictimAI.VictimType.Panther);
+		animal(VictimAI.VictimType.Sheep).awardedXp = 80000;
+		killSheep();
+		Assert.Equal("30", text("levelLabel"));
+		Assert.Equal(0f, width("noXpRect"));
 	}
 
 	[Fact]
