@@ -208,7 +208,7 @@ public class VictimAI : MonoBehaviour {
 	}
 
 	void loadRegularMarker(){
-		Destroy (marker);
+		Destroy (marker.gameObject);
 		marker = (Image)Instantiate ( Resources.Load ("VicMarkerPrefab", typeof(Image)));
 		
 		marker.transform.SetParent(this.mapBg);
@@ -218,7 +218,7 @@ public class VictimAI : MonoBehaviour {
 	}
 
 	void loadQuestMarker(){
-		Destroy (marker);
+		Destroy (marker.gameObject);
 		marker = (Image)Instantiate ( Resources.Load ("QuestAnimalMarker", typeof(Image)));
 		
 		marker.transform.SetParent(this.mapBg);
@@ -333,7 +333,7 @@ public class VictimAI : MonoBehaviour {
 			// Removing the controller lets the corpse sink through the ground in Update.
 			Destroy(cc);
 			
-			Destroy(marker);
+			Destroy(marker.gameObject);
 			isAlive = false;
 		}
 	}
