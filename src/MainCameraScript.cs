@@ -123,11 +123,11 @@ public class MainCameraScript : MonoBehaviour {
 
 		// Tips are stored as keys tip1, tip2 and so on up to tipCount, and are read into a
 		// zero-based array.
-		var d2 = JSON.Parse(jsonFile.ToString());
-		int count = d2[TIP_COUNT_KEY].AsInt;
+		var tipsJson = JSON.Parse(jsonFile.ToString());
+		int count = tipsJson[TIP_COUNT_KEY].AsInt;
 		tips = new TutorialTip[count];
 		for (int i = 0; i < count; i++) {
-			var tipNode = d2[TIP_PREFIX_KEY+(i+1)];
+			var tipNode = tipsJson[TIP_PREFIX_KEY+(i+1)];
 
 			TutorialTip t = new TutorialTip();
 			t.TipText = tipNode[TIP_TEXT_KEY].Value;
@@ -212,8 +212,8 @@ public class MainCameraScript : MonoBehaviour {
 		victimHealthStats.text = (victimHealth + " / " + victimMaxHealth);
 		// The grey overlay width is the missing share of health times the full bar width, e.g. 30
 		// of 120 health gives 0.75 * 245.1, about 183.8.
-		float victimY = ((1f - victimHealth / victimMaxHealth) * victimMaxWidth);
-		noVictimHpRect.sizeDelta = new Vector2 (victimY, noVictimHpRect.sizeDelta.y);
+		float noVictimHpWidth = ((1f - victimHealth / victimMaxHealth) * victimMaxWidth);
+		noVictimHpRect.sizeDelta = new Vector2 (noVictimHpWidth, noVictimHpRect.sizeDelta.y);
 	}
 
 	private void checkLevel(){
@@ -305,8 +305,8 @@ public class MainCameraScript : MonoBehaviour {
 
 		// The empty part of the bar grows as xp falls short, e.g. 200 of 400 gives a width of
 		// 107.5 out of 215.
-		float playerY = (1f - xp / maxXp) * xpOverlayMaxWidth;
-		noXpRect.sizeDelta = new Vector2 (playerY, noXpRect.sizeDelta.y);
+		float noXpWidth = (1f - xp / maxXp) * xpOverlayMaxWidth;
+		noXpRect.sizeDelta = new Vector2 (noXpWidth, noXpRect.sizeDelta.y);
 	}
 
 	private void hideVictimBar(){
@@ -325,8 +325,8 @@ public class MainCameraScript : MonoBehaviour {
 		float playerMaxHealth = mcc.getMaxHealth ();
 		healthStats.text = (playerHealth + " / " + playerMaxHealth);
 		// Same rule as the prey bar, scaled to the player bar width of 212.
-		float playerY = ((1f - playerHealth / playerMaxHealth) * maxWidth);
-		noHpRect.sizeDelta = new Vector2 (playerY, noHpRect.sizeDelta.y);
+		float noHpWidth = ((1f - playerHealth / playerMaxHealth) * maxWidth);
+		noHpRect.sizeDelta = new Vector2 (noHpWidth, noHpRect.sizeDelta.y);
 	}
 
 	public void showMenuBtnAction(){
